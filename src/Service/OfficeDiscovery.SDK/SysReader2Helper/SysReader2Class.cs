@@ -900,8 +900,7 @@ namespace TORTEZA.SysReader2Helper
                     p_oWeekly.WeekDaysInNumber = unknwn2;
                 }
 
-                day_in_nums = System.BitConverter.ToInt32(p_oData, pos);
-                pos += 4;
+                day_in_nums = unknwn2;
 
                 lonbits = new byte[4];
                 try
