@@ -94,7 +94,7 @@ namespace TORTEZA.ICSWriter
             TimeSpan tsOffset = ZoneOffset(p_sOffset);
             string sOffset = (tsOffset < TimeSpan.Zero ? "-" : "+") + tsOffset.ToString("hhmm");
             AddLine(p_sbIcs, "BEGIN:VTIMEZONE");
-            AddLine(p_sbIcs, "TZID:" + sZone);
+            AddLine(p_sbIcs, "TZID:" + EscapeText(sZone));
             AddLine(p_sbIcs, "BEGIN:STANDARD");
             AddLine(p_sbIcs, "DTSTART:16010101T000000");
             AddLine(p_sbIcs, "TZOFFSETFROM:" + sOffset);
@@ -146,10 +146,12 @@ namespace TORTEZA.ICSWriter
             }
             else if (oPattern.EndBy)
             {
-                // UNTIL is in UTC when DTSTART carries a TZID, in local time when it is floating
+                // the last occurrence is on the end date at the start's time of day; UNTIL is in UTC
+                // when DTSTART carries a TZID, in local time when it is floating
+                DateTime dtUntil = p_oRecurrence.RecurrenceEndDate.Date + m_oCalendar.Start.TimeOfDay;
                 sRule += ";UNTIL=" + (ZoneName(m_oCalendar.StartTimeZone) == null
-                    ? p_oRecurrence.RecurrenceEndDate.ToString(LOCAL_TIME, CultureInfo.InvariantCulture)
-                    : (p_oRecurrence.RecurrenceEndDate - ZoneOffset(m_oCalendar.StartTimeZoneOffset)).ToString(LOCAL_TIME + "'Z'", CultureInfo.InvariantCulture));
+                    ? dtUntil.ToString(LOCAL_TIME, CultureInfo.InvariantCulture)
+                    : (dtUntil - ZoneOffset(m_oCalendar.StartTimeZoneOffset)).ToString(LOCAL_TIME + "'Z'", CultureInfo.InvariantCulture));
             }
             Weekly oWeekly = oPattern as Weekly;
             if (oWeekly != null && !string.IsNullOrEmpty(oWeekly.WeekDays))
