@@ -27,13 +27,14 @@ namespace SysReader2Helper.Tests
             oStore.Add("a", 1);
             oStore.Add("b", 2);
             oStore.Add("a", 3);
+            new LeafNodeDictionary<string, int>();   // a store of another size does not change this one's
 
             Assert.Equal(2, oStore.Count);
             Assert.Equal(1, oStore["a"]);
             int iValue;
             Assert.True(oStore.TryGetValue("b", out iValue));
             Assert.Equal(2, iValue);
-            Assert.False(oStore.ContainsKey("c"));
+            Assert.Equal("", NewLogLines("TORTEZA.OLMReader", () => Assert.False(oStore.ContainsKey("c"))));
 
             Assert.True(oStore.Remove("a"));
             Assert.False(oStore.Remove("a"));
@@ -69,12 +70,13 @@ namespace SysReader2Helper.Tests
                 lstKeys.Add(kv.Key);
             }
             oStore.GetEnumerator().Reset();
+            oStore.Add(4, "v4");
             foreach (KeyValuePair<int, string> kv in oStore)
             {
                 lstKeys.Add(kv.Key);
             }
 
-            Assert.Equal(new[] { 0, 0, 1, 1, 2, 2, 3, 3 }, lstKeys.OrderBy(k => k));
+            Assert.Equal(new[] { 0, 0, 1, 1, 2, 2, 3, 3, 4 }, lstKeys.OrderBy(k => k));
         }
 
         [Fact]

@@ -79,7 +79,7 @@ namespace TORTEZA.SysReader2Helper
                 }
                 if (m_DictArrList.Length > 0)
                 {
-                    m_IEnum = m_DictArrList[0].GetEnumerator();
+                    m_IEnum = null;   // MoveNext takes the first dictionary's enumerator, so adds after Reset are walked
                 }
             }
             catch (Exception excep)

@@ -19,7 +19,7 @@ namespace TORTEZA.SysReader2Helper
         private object lockObject;
         internal Dictionary<TKey, TValue>[] m_DictArrList;
         internal Int32    m_iTotalCount ;                         // Total count of dictionary's Objects
-        static internal int g_iNoOfDicts = 5;                 // Number of dictionaries in the structure
+        internal int g_iNoOfDicts = 5;                        // Number of dictionaries in the structure
         PrinoVexDictEnum<TKey, TValue> m_SysIEnum = null;   // Inumerator for user
         static private int MAX_LIMIT = 20000000;                // Maximum number of items any dictionary holds
         
@@ -237,8 +237,11 @@ namespace TORTEZA.SysReader2Helper
             METHOD_NAME = "Clear";
             try
             {
-                m_SysIEnum.Clear();
-                m_iTotalCount = 0;
+                lock (this.lockObject)
+                {
+                    m_SysIEnum.Clear();
+                    m_iTotalCount = 0;
+                }
             }
             catch (Exception ex)
             {
@@ -258,10 +261,13 @@ namespace TORTEZA.SysReader2Helper
             bool bRet = false;
             try
             {
-                bRet = m_SysIEnum.Remove(key);
-                if (bRet && m_iTotalCount > 0)
+                lock (this.lockObject)
                 {
-                    m_iTotalCount--;
+                    bRet = m_SysIEnum.Remove(key);
+                    if (bRet && m_iTotalCount > 0)
+                    {
+                        m_iTotalCount--;
+                    }
                 }
             }
             catch (Exception ex)
