@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using TORTEZA.MailExaminerCommon;
 using TORTEZA.SysMessagingItems;
 using TORTEZA.SysReader2Helper;
@@ -78,8 +80,8 @@ namespace SysReader2Helper.Tests
         public void ScanPlan_ChosenTypesOnly_AndMailOnlyWithoutAChoice()
         {
             scanObject oScan = null;
-            m_oMethods.GetScanObject(new CheckItemType { bCkhCalendar = true, bCkhNote = true }, ref oScan);
-            Assert.Equal(new[] { false, true, false, false, false, true, false }, Flags(oScan));
+            m_oMethods.GetScanObject(new CheckItemType { bCkhCalendar = true, bCkhTask = true, bCkhNote = true }, ref oScan);
+            Assert.Equal(new[] { false, true, false, true, false, true, false }, Flags(oScan));
 
             m_oMethods.GetScanObject(null, ref oScan);
             Assert.Equal(new[] { true, false, false, false, false, false, false }, Flags(oScan));
@@ -149,6 +151,11 @@ namespace SysReader2Helper.Tests
             Assert.Equal(oCalendar.TimeZone, oCalendar.EndTimeZone);
             Assert.Equal("+0530", oCalendar.StartTimeZoneOffset);
             Assert.Equal("+0530", oCalendar.EndTimeZoneOffset);
+
+            oCalendar.TimeZone = "(GMT) Greenwich Mean Time : Dublin, Edinburgh, Lisbon, London";
+            m_oMethods.setTimeZone(ref oCalendar);
+            Assert.Equal("Greenwich Mean Time : Dublin, Edinburgh, Lisbon, London", oCalendar.TimeZone.Trim());
+            Assert.Equal("", oCalendar.StartTimeZoneOffset);
         }
 
         [Fact]
@@ -211,8 +218,11 @@ namespace SysReader2Helper.Tests
         [Fact]
         public void Recurrence_YearlyOnADayOfTheStartMonthAndOnTheLastWeekday()
         {
-            // yearly (0x200D), pattern type 2, every 12 months on day 10, no end
+            // yearly (0x200D), pattern type 2, every 12 months on day 10, no end; read where dates are day-first
+            CultureInfo oCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
             Recurrence oRec = DecodeAppointment(4, Blob(0x200D, 2, 12, NO_END, 10, 10));
+            Thread.CurrentThread.CurrentCulture = oCulture;
             Assert.Equal(RecSubType.Like, oRec.YearlyRecurrence.RecSubType);
             Assert.Equal("10", oRec.YearlyRecurrence.DayOfMonth);
             Assert.Equal(1, oRec.YearlyRecurrence.Interval);
@@ -223,6 +233,23 @@ namespace SysReader2Helper.Tests
             Assert.Equal(RecSubType.Each, oEach.RecSubType);
             Assert.Equal(Weeks.Last, oEach.WeekEnum);
             Assert.Equal(WeekDays.WeekDay, oEach.WeekDaysEnum);
+        }
+
+        [Fact]
+        public void Recurrence_ShortBlobIsLoggedAndAttachesNoHalfFilledPattern()
+        {
+            string sLines = StoreTests.NewLogLines("SysReader2Helper", () =>
+            {
+                Assert.Null(DecodeAppointment(1, "0430").DailyRecurrence);
+                Assert.Null(DecodeAppointment(2, "0430").WeeklyRecurrence);
+                Assert.Null(DecodeAppointment(3, "0430").MonthlyRecurrence);
+                Assert.Null(DecodeAppointment(4, "0430").YearlyRecurrence);
+            });
+
+            foreach (string sMethod in new[] { "setDailyRec", "setWeeklyRec", "setMonthlyRec", "setYearlyRec" })
+            {
+                Assert.Contains("\tSysReader2CommanMethods\t" + sMethod + "\t", sLines);
+            }
         }
 
         [Fact]
@@ -280,6 +307,12 @@ namespace SysReader2Helper.Tests
             Assert.DoesNotContain("VTIMEZONE", sIcs);
             Assert.Contains("\r\nDTSTART:20261214T090000\r\n", sIcs);
             Assert.Contains("\r\nRRULE:FREQ=DAILY;INTERVAL=1;UNTIL=20270129T090000\r\n", sIcs);
+
+            // every weekday: pattern type 1 (week), Monday to Friday (mask 0x3E)
+            oCalendar.RecurrenceState = Blob(0x200A, 1, 1, END_BY, 34, 0x3E);
+            m_oMethods.setRecuurence(oCalendar);
+            m_oMethods.CreateIcsFile(ref oCalendar, Path.GetTempPath());
+            Assert.Contains("\r\nRRULE:FREQ=DAILY;UNTIL=20270129T090000;BYDAY=MO,TU,WE,TH,FR\r\n", File.ReadAllText(oCalendar.ICSPath));
         }
 
         [Fact]

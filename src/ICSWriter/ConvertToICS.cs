@@ -164,6 +164,11 @@ namespace TORTEZA.ICSWriter
                 }
                 sRule += ";BYDAY=" + sByDay;
             }
+            Daily oDaily = oPattern as Daily;
+            if (oDaily != null && oDaily.EveryWeekDay)
+            {
+                sRule += ";BYDAY=MO,TU,WE,TH,FR";
+            }
             return sRule;
         }
 

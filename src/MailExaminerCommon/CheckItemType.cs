@@ -12,6 +12,7 @@ namespace TORTEZA.MailExaminerCommon
         public bool bCkhMail;
         public bool bCkhCalendar;
         public bool bCkhContact;
+        public bool bCkhTask;
         public bool bCkhJournal;
         public bool bCkhNote;
         public bool bCkhDistList;

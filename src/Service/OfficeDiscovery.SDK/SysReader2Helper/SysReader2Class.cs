@@ -65,6 +65,10 @@ namespace TORTEZA.SysReader2Helper
                     {
                         p_scanObj.m_bContact = true;
                     }
+                    if (p_oChkItemType.bCkhTask)
+                    {
+                        p_scanObj.m_bTask = true;
+                    }
                     if (p_oChkItemType.bCkhJournal)
                     {
                         p_scanObj.m_bJournal = true;
@@ -211,7 +215,7 @@ namespace TORTEZA.SysReader2Helper
                             p_oCalendar.StartTimeZone = tz;
                             p_oCalendar.EndTimeZone = tz;
                         }
-                        offset = time_zone.Substring(4, 6);
+                        offset = time_zone.Substring(4, position - 4);
                         if (offset.Contains(":"))
                         {
                             offset = offset.Replace(":", "");
@@ -726,6 +730,8 @@ namespace TORTEZA.SysReader2Helper
             }
             catch (Exception ex)
             {
+                m_objLogFile.LogError(CLASS_NAME, "setMonthlyRec", ex);
+                p_oMonthly = null;
             }
             finally
             {
@@ -845,6 +851,8 @@ namespace TORTEZA.SysReader2Helper
             }
             catch (Exception ex)
             {
+                m_objLogFile.LogError(CLASS_NAME, "setDailyRec", ex);
+                p_oDaily = null;
             }
             finally
             {
@@ -968,6 +976,8 @@ namespace TORTEZA.SysReader2Helper
             }
             catch (Exception ex)
             {
+                m_objLogFile.LogError(CLASS_NAME, "setWeeklyRec", ex);
+                p_oWeekly = null;
             }
             finally
             {
@@ -1017,7 +1027,7 @@ namespace TORTEZA.SysReader2Helper
                 if (ClipStart != DateTime.Parse("1/1/4500 12:00:00 AM") && ClipStart != DateTime.MinValue)
                 {
                     int index = -1;
-                    mntval = ClipStart.ToString();
+                    mntval = ClipStart.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     index = mntval.IndexOf(@"/");
                     toksplit = mntval.Substring(0, index);
                     setMonthValue(toksplit, ref mnth);
@@ -1101,6 +1111,8 @@ namespace TORTEZA.SysReader2Helper
             }
             catch (Exception ex)
             {
+                m_objLogFile.LogError(CLASS_NAME, "setYearlyRec", ex);
+                p_oYearly = null;
             }
             finally
             {
