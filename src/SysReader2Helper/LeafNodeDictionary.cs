@@ -19,7 +19,7 @@ namespace TORTEZA.SysReader2Helper
         private object lockObject;
         internal Dictionary<TKey, TValue>[] m_DictArrList;
         internal Int32    m_iTotalCount ;                         // Total count of dictionary's Objects
-        internal int g_iNoOfDicts = 5;                        // Number of dictionaries in the structure
+        internal int m_iNoOfDicts = 5;                        // Number of dictionaries in the structure
         PrinoVexDictEnum<TKey, TValue> m_SysIEnum = null;   // Inumerator for user
         static private int MAX_LIMIT = 20000000;                // Maximum number of items any dictionary holds
         
@@ -55,13 +55,12 @@ namespace TORTEZA.SysReader2Helper
         public LeafNodeDictionary()
         {
             CLASS_NAME = "LeafNodeDictionary";
-            METHOD_NAME = String.Empty;
             METHOD_NAME = "LeafNodeDictionary";
             m_iTotalCount = 0;
-            g_iNoOfDicts = 5;
+            m_iNoOfDicts = 5;
 
-            m_DictArrList = new Dictionary<TKey, TValue>[g_iNoOfDicts];
-            for (int i = 0; i < g_iNoOfDicts; ++i)
+            m_DictArrList = new Dictionary<TKey, TValue>[m_iNoOfDicts];
+            for (int i = 0; i < m_iNoOfDicts; ++i)
             {
                 m_DictArrList[i] = new Dictionary<TKey, TValue>();
             }
@@ -78,20 +77,19 @@ namespace TORTEZA.SysReader2Helper
         public LeafNodeDictionary(int p_iDictArraySize)
         {
             CLASS_NAME = "LeafNodeDictionary";
-            METHOD_NAME = String.Empty;
             METHOD_NAME = "LeafNodeDictionary";
             m_iTotalCount = 0;
             if (p_iDictArraySize > 0)
             {
-                g_iNoOfDicts = p_iDictArraySize;
+                m_iNoOfDicts = p_iDictArraySize;
             }
             else
             {
-                g_iNoOfDicts = 5;
+                m_iNoOfDicts = 5;
             }
 
-            m_DictArrList = new Dictionary<TKey, TValue>[g_iNoOfDicts];
-            for (int i = 0; i < g_iNoOfDicts; ++i)
+            m_DictArrList = new Dictionary<TKey, TValue>[m_iNoOfDicts];
+            for (int i = 0; i < m_iNoOfDicts; ++i)
             {
                 m_DictArrList[i] = new Dictionary<TKey, TValue>();
             }
@@ -119,7 +117,7 @@ namespace TORTEZA.SysReader2Helper
                 lock (this.lockObject)
                 {
                     // Search all dicts to get the key
-                    for (int ix = 0; ix < g_iNoOfDicts; ++ix)
+                    for (int ix = 0; ix < m_iNoOfDicts; ++ix)
                     {
                         if (m_DictArrList[ix].Count > 0)
                         {
@@ -185,7 +183,7 @@ namespace TORTEZA.SysReader2Helper
                 lock (this.lockObject)
                 {
                     // Add in the first dictionary that has not reached the limit
-                    for (int ix = 0; ix < g_iNoOfDicts; ++ix)
+                    for (int ix = 0; ix < m_iNoOfDicts; ++ix)
                     {
                         if (m_DictArrList[ix].Count < MAX_LIMIT)
                         {
@@ -196,7 +194,7 @@ namespace TORTEZA.SysReader2Helper
                             catch (OutOfMemoryException)
                             {
                                 System.GC.Collect();
-                                if ((g_iNoOfDicts - ix) > 1)
+                                if ((m_iNoOfDicts - ix) > 1)
                                 {
                                     ix++;
                                     m_DictArrList[ix].Add(key, value);
