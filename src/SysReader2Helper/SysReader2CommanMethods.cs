@@ -20,7 +20,6 @@ namespace TORTEZA.SysReader2Helper
         /// </summary>
         public void CreateIcsFile(ref AppointmentItem p_oCalendar,string p_sFolderPath)
         {
-            string ICS = null;
             try
             {
                 if (!Directory.Exists(p_sFolderPath))
@@ -28,9 +27,7 @@ namespace TORTEZA.SysReader2Helper
                     Directory.CreateDirectory(p_sFolderPath);
                 }
                 ConvertToICS conv = new ConvertToICS(p_oCalendar);
-                ICS = conv.CreateICSText(p_sFolderPath);
-                p_oCalendar.ICSPath = ICS;
-                ICS = null;
+                p_oCalendar.ICSPath = conv.CreateICSText(p_sFolderPath);
             }
             catch (Exception ex)
             {
@@ -109,11 +106,11 @@ namespace TORTEZA.SysReader2Helper
 
                             if (oItem.ReceivedDateTime != DateTime.MinValue && oItem.ReceivedDateTime != DateTime.Parse("1/1/4500 12:00:00 AM"))
                             {
-                                dtRcdsentDate = (DateTime)oItem.ReceivedDateTime;
+                                dtRcdsentDate = oItem.ReceivedDateTime;
                             }
                             else if (oItem.SentOn != DateTime.MinValue && oItem.SentOn != DateTime.Parse("1/1/4500 12:00:00 AM"))
                             {
-                                dtRcdsentDate = (DateTime)oItem.SentOn;
+                                dtRcdsentDate = oItem.SentOn;
                             }
                             oItem = null;
                             if (p_objGetParams.ObjectFilter.ObjDateMailFrom <= dtRcdsentDate && dtRcdsentDate <= p_objGetParams.ObjectFilter.ObjDateMailTo)
@@ -138,11 +135,11 @@ namespace TORTEZA.SysReader2Helper
 
                             if (oItem.ReceivedTime != DateTime.MinValue && oItem.ReceivedTime != DateTime.Parse("1/1/4500 12:00:00 AM"))
                             {
-                                dtRcdsentDate = (DateTime)oItem.ReceivedTime;
+                                dtRcdsentDate = oItem.ReceivedTime;
                             }
                             else if (oItem.SentOn != DateTime.MinValue && oItem.SentOn != DateTime.Parse("1/1/4500 12:00:00 AM"))
                             {
-                                dtRcdsentDate = (DateTime)oItem.SentOn;
+                                dtRcdsentDate = oItem.SentOn;
                             }
                             oItem = null;
                             if (p_objGetParams.ObjectFilter.ObjDateCalFrom <= dtRcdsentDate && dtRcdsentDate <= p_objGetParams.ObjectFilter.ObjDateCalTo)
@@ -166,11 +163,11 @@ namespace TORTEZA.SysReader2Helper
                             }
                             if (oItem.ReceivedTime != DateTime.MinValue && oItem.ReceivedTime != DateTime.Parse("1/1/4500 12:00:00 AM"))
                             {
-                                dtRcdsentDate = (DateTime)oItem.ReceivedTime;
+                                dtRcdsentDate = oItem.ReceivedTime;
                             }
                             else if (oItem.SentOn != DateTime.MinValue && oItem.SentOn != DateTime.Parse("1/1/4500 12:00:00 AM"))
                             {
-                                dtRcdsentDate = (DateTime)oItem.SentOn;
+                                dtRcdsentDate = oItem.SentOn;
                             }
                             oItem = null;
                             if (p_objGetParams.ObjectFilter.ObjDateTaskFrom <= dtRcdsentDate && dtRcdsentDate <= p_objGetParams.ObjectFilter.ObjDateTaskTo)
@@ -320,16 +317,13 @@ namespace TORTEZA.SysReader2Helper
         private void setTaskRecType(byte[] p_oData, ref TaskItem f_oTaskItem)
         {
             string ptrn = null;
-            string tr = null;
             int curPos = 0;
             try
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, curPos);
-                ver.ToString();
                 curPos += 2;
 
                 Int16 zero = System.BitConverter.ToInt16(p_oData, curPos);
-                zero.ToString();
                 curPos += 2;
 
                 Int16 ptr = System.BitConverter.ToInt16(p_oData, curPos);
@@ -337,8 +331,7 @@ namespace TORTEZA.SysReader2Helper
                 curPos += 2;
 
                 Int16 type = System.BitConverter.ToInt16(p_oData, curPos);
-                tr = type.ToString();
-                f_oTaskItem.RecurrenceType = Convert.ToInt32(tr);
+                f_oTaskItem.RecurrenceType = type;
                 switch (ptrn)
                 {
                     case "8202":
@@ -359,7 +352,6 @@ namespace TORTEZA.SysReader2Helper
             {
             }
             ptrn = null;
-            tr = null;
         }
 
         private void recCalender(GenericMessageItem p_oGeneric)
@@ -385,7 +377,6 @@ namespace TORTEZA.SysReader2Helper
                 {
                     recData = SoapHexBinary.Parse(p_oCalendar.RecurrenceState).Value;
                 }
-                RecObject.RecurreneType = p_oCalendar.RecurrenceType.ToString();
                 if (p_oCalendar.RecurrenceType > 0)
                 {
                     switch (p_oCalendar.RecurrenceType)
@@ -621,22 +612,17 @@ namespace TORTEZA.SysReader2Helper
             try
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, pos);
-                ver.ToString();
                 pos += 2;
                 Int16 zero = System.BitConverter.ToInt16(p_oData, pos);
-                zero.ToString();
                 pos += 2;
                 Int16 video = System.BitConverter.ToInt16(p_oData, pos);
-                video.ToString();
                 pos += 2;
                 Int16 ptrn = System.BitConverter.ToInt16(p_oData, pos);
                 ctrl_ptrn = ptrn.ToString();
                 pos += 2;
                 Int16 readw = System.BitConverter.ToInt16(p_oData, pos);
-                readw.ToString();
                 pos += 2;
                 Int32 period = System.BitConverter.ToInt32(p_oData, pos);
-                period.ToString();
                 pos += 4;
 
                 iperiod = System.BitConverter.ToInt32(p_oData, pos);
@@ -739,7 +725,6 @@ namespace TORTEZA.SysReader2Helper
                 arr = null;
                 wek_day = null;
                 ctrl_ptrn = null;
-                arr = null;
                 end_cond_ptrn = null;
             }
         }
@@ -755,20 +740,16 @@ namespace TORTEZA.SysReader2Helper
             try
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, pos);
-                ver.ToString();
                 pos += 2;
                 Int16 video = System.BitConverter.ToInt16(p_oData, pos);
-                video.ToString();
                 pos += 2;
                 Int16 ptr = System.BitConverter.ToInt16(p_oData, pos);
-                ptr.ToString();
                 pos += 2;
                 everyWeekDay = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
                 Int16 unknwn = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
                 Int32 period = System.BitConverter.ToInt32(p_oData, pos);
-                period.ToString();
                 pos += 4;
                 iperiod = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
@@ -874,22 +855,16 @@ namespace TORTEZA.SysReader2Helper
             try
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, pos);
-                ver.ToString();
                 pos += 2;
                 Int16 unknwn = System.BitConverter.ToInt16(p_oData, pos);
-                unknwn.ToString();
                 pos += 2;
                 Int16 ptr = System.BitConverter.ToInt16(p_oData, pos);
-                ptr.ToString();
                 pos += 2;
                 Int16 ptrn = System.BitConverter.ToInt16(p_oData, pos);
-                ptrn.ToString();
                 pos += 2;
                 Int16 unknwn2b = System.BitConverter.ToInt16(p_oData, pos);
-                unknwn2b.ToString();
                 pos += 2;
                 Int32 period = System.BitConverter.ToInt32(p_oData, pos);
-                period.ToString();
                 pos += 4;
                 iperiod = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
@@ -1001,22 +976,17 @@ namespace TORTEZA.SysReader2Helper
             try
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, pos);
-                ver.ToString();
                 pos += 2;
                 Int16 zero = System.BitConverter.ToInt16(p_oData, pos);
-                zero.ToString();
                 pos += 2;
                 Int16 video = System.BitConverter.ToInt16(p_oData, pos);
-                video.ToString();
                 pos += 2;
                 Int16 ptrn = System.BitConverter.ToInt16(p_oData, pos);
                 ctrl_ptrn = ptrn.ToString();
                 pos += 2;
                 Int16 readw = System.BitConverter.ToInt16(p_oData, pos);
-                readw.ToString();
                 pos += 2;
                 Int32 period = System.BitConverter.ToInt32(p_oData, pos);
-                period.ToString();
                 pos += 4;
                 iperiod = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
