@@ -323,7 +323,7 @@ namespace TORTEZA.SysReader2Helper
                 Int16 ver = System.BitConverter.ToInt16(p_oData, curPos);
                 curPos += 2;
 
-                Int16 zero = System.BitConverter.ToInt16(p_oData, curPos);
+                Int16 writerVersion = System.BitConverter.ToInt16(p_oData, curPos);
                 curPos += 2;
 
                 Int16 ptr = System.BitConverter.ToInt16(p_oData, curPos);
@@ -613,16 +613,16 @@ namespace TORTEZA.SysReader2Helper
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int16 zero = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 writerVersion = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int16 video = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 recurFrequency = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
                 Int16 ptrn = System.BitConverter.ToInt16(p_oData, pos);
                 ctrl_ptrn = ptrn.ToString();
                 pos += 2;
-                Int16 readw = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 calendarType = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int32 period = System.BitConverter.ToInt32(p_oData, pos);
+                Int32 firstDateTime = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
 
                 iperiod = System.BitConverter.ToInt32(p_oData, pos);
@@ -741,30 +741,30 @@ namespace TORTEZA.SysReader2Helper
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int16 video = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 writerVersion = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
                 Int16 ptr = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
                 everyWeekDay = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int16 unknwn = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 calendarType = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int32 period = System.BitConverter.ToInt32(p_oData, pos);
+                Int32 firstDateTime = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
                 iperiod = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
                 iregen = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
-                int unknwn2 = System.BitConverter.ToInt32(p_oData, pos);
+                int dayMask = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
 
-                if (unknwn2 == 8225 || unknwn2 == 8226 || unknwn2 == 8227)
+                if (dayMask == 8225 || dayMask == 8226 || dayMask == 8227)
                 {
                     pos = pos - 4;
                 }
                 else
                 {
-                    p_oDaily.WeekDaysInNumber = unknwn2;
+                    p_oDaily.WeekDaysInNumber = dayMask;
                 }
 
                 lonbits = new byte[4];
@@ -851,39 +851,39 @@ namespace TORTEZA.SysReader2Helper
             int pos = 0;
             byte[] lonbits = null;
             string week_ptrn = null;
-            Int32 unknwn2 = 0;
+            Int32 dayMask = 0;
             try
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int16 unknwn = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 writerVersion = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
                 Int16 ptr = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
                 Int16 ptrn = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int16 unknwn2b = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 calendarType = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int32 period = System.BitConverter.ToInt32(p_oData, pos);
+                Int32 firstDateTime = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
                 iperiod = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
                 iregen = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
 
-                unknwn2 = System.BitConverter.ToInt32(p_oData, pos);
+                dayMask = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
 
-                if (unknwn2 == 8225 || unknwn2 == 8226 || unknwn2 == 8227)
+                if (dayMask == 8225 || dayMask == 8226 || dayMask == 8227)
                 {
                     pos = pos - 4;
                 }
                 else
                 {
-                    p_oWeekly.WeekDaysInNumber = unknwn2;
+                    p_oWeekly.WeekDaysInNumber = dayMask;
                 }
 
-                day_in_nums = unknwn2;
+                day_in_nums = dayMask;
 
                 lonbits = new byte[4];
                 try
@@ -977,16 +977,16 @@ namespace TORTEZA.SysReader2Helper
             {
                 Int16 ver = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int16 zero = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 writerVersion = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int16 video = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 recurFrequency = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
                 Int16 ptrn = System.BitConverter.ToInt16(p_oData, pos);
                 ctrl_ptrn = ptrn.ToString();
                 pos += 2;
-                Int16 readw = System.BitConverter.ToInt16(p_oData, pos);
+                Int16 calendarType = System.BitConverter.ToInt16(p_oData, pos);
                 pos += 2;
-                Int32 period = System.BitConverter.ToInt32(p_oData, pos);
+                Int32 firstDateTime = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
                 iperiod = System.BitConverter.ToInt32(p_oData, pos);
                 pos += 4;
