@@ -69,18 +69,7 @@ namespace TORTEZA.SysReader2Helper
             try
             {
                 m_iCurrentdict = 0;
-                for (int k = 0; k < m_DictArrList.Length; k++)
-                {
-                    if (m_DictArrList[k].Count > 0)
-                    {
-                        m_IEnum = m_DictArrList[k].GetEnumerator();
-                        m_IEnum.Reset();
-                    }
-                }
-                if (m_DictArrList.Length > 0)
-                {
-                    m_IEnum = null;   // MoveNext takes the first dictionary's enumerator, so adds after Reset are walked
-                }
+                m_IEnum = null;   // MoveNext takes the first dictionary's enumerator, so adds after Reset are walked
             }
             catch (Exception excep)
             {
